@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class BillMachineData : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}
