@@ -122,10 +122,10 @@ public class MainScript : MonoBehaviour
     IEnumerator CoSerial()
     {
         yield return null;
-        SwitchComPort.type = ComPort.COMPORT_TYPE.U;
+        SwitchComPort.type = (int)ComPort.COMPORT_TYPE.U;
         StartCoroutine(SwitchComPort.CoSerialPort(115200));
         yield return new WaitForSeconds(3);
-        SensorComPort.type = ComPort.COMPORT_TYPE.S;
+        SensorComPort.type = (int)ComPort.COMPORT_TYPE.S;
         StartCoroutine(SensorComPort.CoSerialPort(115200));
     }
 

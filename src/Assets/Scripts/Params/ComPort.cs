@@ -20,6 +20,10 @@ public class ComPort : MonoBehaviour {
         FINDDEV,
         NEXTFIND
     }
+    public enum COMPORT_TYPE {
+        S = 0,
+        U = 2
+    }
     SerialPort mySerialPort = null;
 
     byte[] recvBuf = new byte[1024];
