@@ -39,7 +39,7 @@ public class SensorData : Singleton<SensorData> {
 
             if (_jobject.ContainsKey("E1")) {
                 int _value = int.Parse(_jobject["E1"].ToString());
-                CallbackErrChecked(_value);
+                CallbackErrChecked?.Invoke(_value);
 
                 if (nDevVer < 424) {
                     MHLogManager.AddError();
