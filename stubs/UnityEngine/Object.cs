@@ -13,9 +13,9 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            GameObject clone = ((original as GameObject) ?? (original as Component).gameObject).Clone(parent, original.name + "(Clone)");
+            GameObject clone = (original as GameObject).Clone(parent, original.name + "(Clone)");
             clone.AwakeAll();
-            return original is GameObject ? clone as T : clone.GetComponent(original.GetType()) as T;
+            return clone as T;
         }
 
         public static Object FindObjectOfType(Type type)
@@ -65,7 +65,6 @@ namespace UnityEngine
             return component;
         }
 
-        public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
@@ -102,8 +101,6 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public override string name { get => gameObject.name; set => gameObject.name = value; }
-        public string tag => gameObject.tag;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
@@ -176,9 +173,7 @@ namespace UnityEngine
                 var info = type.GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
                 if (info != null)
                 {
-                    object result = info.Invoke(this, null);
-                    if (result is IEnumerator routine)
-                        StartCoroutine(routine);
+                    info.Invoke(this, null);
                     return;
                 }
             }
