@@ -40,7 +40,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public bool activeSelf { get; private set; } = true;
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public GameObject() : this("New Game Object") { }
