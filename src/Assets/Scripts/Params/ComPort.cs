@@ -175,6 +175,7 @@ public class ComPort : MonoBehaviour {
                     if (char.ConvertToUtf32(_sMSG, 2) == 0x60) {
                         _bIsDevice = true;
                     }
+                    _bIsCheck = true;
                 } else {
 
                     if (_buffer_check) {
@@ -233,7 +234,7 @@ public class ComPort : MonoBehaviour {
                                     } else {
                                         readCnt = mySerialPort.ReadByte();
 
-                                        recvByte = recvBuf[readCnt - 1];
+                                        recvByte = recvBuf[readCnt];
 
                                         CheckMessage(readCnt);
                                     }
