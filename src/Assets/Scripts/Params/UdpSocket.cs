@@ -46,6 +46,7 @@ public class UdpSocket : Singleton<UdpSocket> {
             _boradRemoteEP = new IPEndPoint(IPAddress.Parse(_sBroadIP), _nPort);
 
             udpClient = new UdpClient(_nPort);
+            udpClient.EnableBroadcast = true;
             LoopSendIP = SendLoopThisIP();
             StartCoroutine(LoopSendIP);
         }catch(Exception) {
