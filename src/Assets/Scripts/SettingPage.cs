@@ -75,6 +75,7 @@ public class SettingPage : Singleton<SettingPage>
     {
         GPUtils.DummyData();
         jsonConfig = GPUtils.ReadConfig();
+        jObject = jsonConfig;
 
         Type = int.Parse(jsonConfig["type"].ToString());
 

@@ -13,7 +13,8 @@ public static class GPUtils
     private static JObject DefaultConfig()
     {
         return new JObject { { "type", 0 }, { "subtype_n", "0" }, { "SB", false }, { "warningtype", "sensor" },
-            { "nMoSize", 32 }, { "shotpointsize", 50 }, { "effectvolume", 100 } };
+            { "nMoSize", 32 }, { "shotpointsize", 50 }, { "effectvolume", 100 },
+            { "playTimeSec", 100 }, { "bullet", 20 }, { "vol", 100 } };
     }
 
     // 센서 기본 설정: 센서 1~4 위치 (mm, 화면 왼쪽 위 기준), 틱 길이 (us), 픽셀 크기 (mm), 보정값 (pixel)
