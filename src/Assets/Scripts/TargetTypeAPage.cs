@@ -48,10 +48,10 @@ public class TargetTypeAPage : Singleton<TargetTypeAPage>
 
         for (int i = 0; i < 6; i++)
         {
-            _spritesLeftPlain[i] = Resources.Load<Sprite>(string.Format("Image/Target/TypeA/Face Plate/Target-A-Plate-Left-{0}", i + 1));
-            _spritesRightPlain[i] = Resources.Load<Sprite>(string.Format("Image/Target/TypeA/Face Plate/Target-A-Plate-Right-{0}", i + 1));
-            _spritesLeftFace[i] = Resources.Load<Sprite>(string.Format("Image/Target/TypeA/Plain Plate/Target-A-Plate-Left-{0}", i + 1));
-            _spritesRightFace[i] = Resources.Load<Sprite>(string.Format("Image/Target/TypeA/Plain Plate/Target-A-Plate-Right-{0}", i + 1));
+            _spritesLeftFace[i] = Resources.Load<Sprite>(string.Format("Image/Target/TypeA/Face Plate/Target-A-Plate-Left-{0}", i + 1));
+            _spritesRightFace[i] = Resources.Load<Sprite>(string.Format("Image/Target/TypeA/Face Plate/Target-A-Plate-Right-{0}", i + 1));
+            _spritesLeftPlain[i] = Resources.Load<Sprite>(string.Format("Image/Target/TypeA/Plain Plate/Target-A-Plate-Left-{0}", i + 1));
+            _spritesRightPlain[i] = Resources.Load<Sprite>(string.Format("Image/Target/TypeA/Plain Plate/Target-A-Plate-Right-{0}", i + 1));
         }
     }
 
@@ -140,13 +140,13 @@ public class TargetTypeAPage : Singleton<TargetTypeAPage>
             {
                 _nLeftTargetArray[_nTargetIndex] = _nTargetIndex;
                 _transTarget[_nTargetIndex].localPosition = new Vector3(_fTargetAPosition[0, 0], _fTargetAPosition[1, _nTargetIndex]);
-                _imgsTarget[_nTargetIndex].sprite = _spritesLeftFace[_nTargetIndex];
+                _imgsTarget[_nTargetIndex].sprite = _spritesLeftPlain[_nTargetIndex];
             }
             else
             {
                 _nRightTargetArray[_nTargetIndex] = _nTargetIndex;
                 _transTarget[_nTargetIndex].localPosition = new Vector3(_fTargetAPosition[0, 1], _fTargetAPosition[1, _nTargetIndex]);
-                _imgsTarget[_nTargetIndex].sprite = _spritesRightFace[_nTargetIndex];
+                _imgsTarget[_nTargetIndex].sprite = _spritesRightPlain[_nTargetIndex];
             }
         }
         _nTargetIndexArray = null;
@@ -190,7 +190,7 @@ public class TargetTypeAPage : Singleton<TargetTypeAPage>
                         if (_nRightTargetArray[_nTargetIndex] == _nTargetIndex)
                         {
                             _nTargetDowntArray[_nTargetIndex] = 1;
-                            _imgsTarget[_nTargetIndex].sprite = _spritesLeftPlain[_nTargetIndex];
+                            _imgsTarget[_nTargetIndex].sprite = _spritesLeftFace[_nTargetIndex];
                             _transTarget[_nTargetIndex].localPosition = new Vector3(_fTargetAPosition[0, 0], _fTargetAPosition[1, _nTargetIndex]);
 
                             // 타겟을 맞춤
@@ -220,7 +220,7 @@ public class TargetTypeAPage : Singleton<TargetTypeAPage>
                         if (_nLeftTargetArray[_nTargetIndex] == _nTargetIndex)
                         {
                             _nTargetDowntArray[_nTargetIndex] = 1;
-                            _imgsTarget[_nTargetIndex].sprite = _spritesRightPlain[_nTargetIndex];
+                            _imgsTarget[_nTargetIndex].sprite = _spritesRightFace[_nTargetIndex];
                             _transTarget[_nTargetIndex].localPosition = new Vector3(_fTargetAPosition[0, 1], _fTargetAPosition[1, _nTargetIndex]);
 
                             return true;
