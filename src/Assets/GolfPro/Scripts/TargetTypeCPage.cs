@@ -11,7 +11,7 @@ public class TargetTypeCPage : Singleton<TargetTypeCPage>
     private int[] _nUpArray;
     private int[] _nDownArray;
 
-    private float[,] _fTargetAPosition
+    private float[,] _fTargetCPosition
         = new float[,] {
             { 153, 417, 681, 403, 667, 931 },
             { -180.5f, -824.5f, -423.5f, -1066.5f, 0, 0 }
@@ -34,7 +34,7 @@ public class TargetTypeCPage : Singleton<TargetTypeCPage>
 
         for(int i = 0; i < 4; i++)
         {
-            _spritesDownFace[i] = Resources.Load<Sprite>($"Image/Target/TypeC/DOWN_{i+1 }");
+            _spritesDownFace[i] = Resources.Load<Sprite>($"Image/Target/TypeC/DOWN_{i + 1}");
         }
     }
 
@@ -96,13 +96,13 @@ public class TargetTypeCPage : Singleton<TargetTypeCPage>
             if (i < 3)
             {
                 _transTarget[i].localPosition = 
-                    new Vector3(_fTargetAPosition[0, i], _fTargetAPosition[1, 0]);
+                    new Vector3(_fTargetCPosition[0, i], _fTargetCPosition[1, 0]);
                 _nUpArray[i] = i;
             }
             else
             {
                 _transTarget[i].localPosition = 
-                    new Vector3(_fTargetAPosition[0, i], _fTargetAPosition[1, 1]);
+                    new Vector3(_fTargetCPosition[0, i], _fTargetCPosition[1, 1]);
                 _nDownArray[i] = i;
             }
         }
@@ -156,8 +156,8 @@ public class TargetTypeCPage : Singleton<TargetTypeCPage>
                         _imgsTarget[_nTargetIndex].sprite = _spritesDownFace[_nTargetIndex];
                         _transTarget[_nTargetIndex].localPosition
                             = new Vector3(
-                                _fTargetAPosition[0, _nTargetIndex],
-                                _fTargetAPosition[1, 2]);
+                                _fTargetCPosition[0, _nTargetIndex],
+                                _fTargetCPosition[1, 2]);
                         return true;
                     }
                     return false;
@@ -175,8 +175,8 @@ public class TargetTypeCPage : Singleton<TargetTypeCPage>
                             = _spritesDownFace[_nTargetIndex > 3 ? _nTargetIndex-2 : _nTargetIndex];
                         _transTarget[_nTargetIndex].localPosition
                             = new Vector3(
-                                _fTargetAPosition[0, _nTargetIndex],
-                                _fTargetAPosition[1, 3]);
+                                _fTargetCPosition[0, _nTargetIndex],
+                                _fTargetCPosition[1, 3]);
                         return true;
                     }
                     return false;
