@@ -41,7 +41,7 @@ public class ComPort : MonoBehaviour {
     Task readTask = null;
 
     int[] _buffer = new int[256];
-    int readCnt;
+    int readByte;
     byte recvByte;
     bool _buffer_check;
     bool _bIsDevice;
@@ -135,11 +135,11 @@ public class ComPort : MonoBehaviour {
             if (type == 0){
                 if (a == 123) {
                     _buffer_check = true;
-                    string s = char.ConvertFromUtf32(readCnt);
+                    string s = char.ConvertFromUtf32(readByte);
                     stringBuilder.Append(s);
                 } else if (a == 125) {
                     _buffer_check = false;
-                    string s = char.ConvertFromUtf32(readCnt);
+                    string s = char.ConvertFromUtf32(readByte);
                     stringBuilder.Append(s);
                     string _sMSG = stringBuilder.ToString();
                     stringBuilder.Clear();
@@ -156,18 +156,18 @@ public class ComPort : MonoBehaviour {
                 } else {
 
                     if (_buffer_check) {
-                        string s = char.ConvertFromUtf32(readCnt);
+                        string s = char.ConvertFromUtf32(readByte);
                         stringBuilder.Append(s);
                     }
                 }
             }else if (type == 1) {
                 if (a == 2) {
                     _buffer_check = true;
-                    string s = char.ConvertFromUtf32(readCnt);
+                    string s = char.ConvertFromUtf32(readByte);
                     stringBuilder.Append(s);
                 } else if (a == 3) {
                     _buffer_check = false;
-                    string s = char.ConvertFromUtf32(readCnt);
+                    string s = char.ConvertFromUtf32(readByte);
                     stringBuilder.Append(s);
                     string _sMSG = stringBuilder.ToString();
                     stringBuilder.Clear();
@@ -179,18 +179,18 @@ public class ComPort : MonoBehaviour {
                 } else {
 
                     if (_buffer_check) {
-                        string s = char.ConvertFromUtf32(readCnt);
+                        string s = char.ConvertFromUtf32(readByte);
                         stringBuilder.Append(s);
                     }
                 }
             } else if (type == 2) {
                 if (a == 123) {
                     _buffer_check = true;
-                    string s = char.ConvertFromUtf32(readCnt);
+                    string s = char.ConvertFromUtf32(readByte);
                     stringBuilder.Append(s);
                 } else if (a == 125) {
                     _buffer_check = false;
-                    string s = char.ConvertFromUtf32(readCnt);
+                    string s = char.ConvertFromUtf32(readByte);
                     stringBuilder.Append(s);
                     string _sMSG = stringBuilder.ToString();
                     stringBuilder.Clear();
@@ -205,7 +205,7 @@ public class ComPort : MonoBehaviour {
                 } else {
 
                     if (_buffer_check) {
-                        string s = Char.ConvertFromUtf32(readCnt);
+                        string s = Char.ConvertFromUtf32(readByte);
                         stringBuilder.Append(s);
                     }
                 }
@@ -225,18 +225,18 @@ public class ComPort : MonoBehaviour {
                             if (mySerialPort.IsOpen) {
                                 if (mySerialPort.BytesToRead > 0) {
                                     if (type == 1) {
-                                        readCnt = mySerialPort.ReadByte();
+                                        readByte = mySerialPort.ReadByte();
 
-                                        recvByte = recvBuf[readCnt];
+                                        recvByte = recvBuf[readByte];
 
-                                        CheckMessage(readCnt);
+                                        CheckMessage(readByte);
 
                                     } else {
-                                        readCnt = mySerialPort.ReadByte();
+                                        readByte = mySerialPort.ReadByte();
 
-                                        recvByte = recvBuf[readCnt];
+                                        recvByte = recvBuf[readByte];
 
-                                        CheckMessage(readCnt);
+                                        CheckMessage(readByte);
                                     }
                                 }
                             }
@@ -412,7 +412,7 @@ public class ComPort : MonoBehaviour {
                 }
             } else if (eSerial == SERIAL.FINDDEV) {
                 fCheckTime += Time.deltaTime;
-                if (fCheckTime > 1.5f - 0.0f) {
+                if (fCheckTime > 1.5f) {
                     eSerial = SERIAL.WAIT;
                     fCheckTime = 0.0f;
                     CheckDevice();
