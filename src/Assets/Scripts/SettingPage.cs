@@ -327,7 +327,7 @@ public class SettingPage : Singleton<SettingPage>
         {
             _nVol = 100;
         }
-        _sliderVol.value = (float)_nVol;
+        _sliderVol.value = _nVol;
     }
     private void VolumeDown(int _n)
     {
@@ -336,7 +336,7 @@ public class SettingPage : Singleton<SettingPage>
         {
             _nVol = 0;
         }
-        _sliderVol.value = (float)_nVol;
+        _sliderVol.value = _nVol;
     }
     private void ShotCountUp()
     {
