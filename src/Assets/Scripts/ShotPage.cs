@@ -33,26 +33,26 @@ public class ShotPage : Singleton<ShotPage>
             int _nMoSize = int.Parse(SettingPage.Instance.jsonConfig["nMoSize"].ToString());
             float _fV = 32f / _nMoSize;
 
-            float _f1_2 = int.Parse(SettingPage.Instance.jsonConfig["shotpointsize"].ToString()) * 0.02f * _fV;
-            _transform.localScale = new Vector3(_f1_2,_f1_2,_f1_2);
-            if (_f1_2 > 1f)
+            float _fScale = int.Parse(SettingPage.Instance.jsonConfig["shotpointsize"].ToString()) * 0.02f * _fV;
+            _transform.localScale = new Vector3(_fScale,_fScale,_fScale);
+            if (_fScale > 1f)
             {
-                _transform = _transform.GetChild(1).transform;
+                _transform = _transform.GetChild(1);
                 if (_nType == 1)
                 {
-                    _f1_2 = 1.28f - _f1_2;
+                    _fScale = 1.28f - _fScale;
                 }
                 else if(_nType == 0)
                 {
-                    _f1_2 = 1.72f - _f1_2;
+                    _fScale = 1.72f - _fScale;
                 }
                 else
                 {
-                    _f1_2 = 2.00f - _f1_2;
+                    _fScale = 2.00f - _fScale;
                 }
-                if (_f1_2 > 0.2f)
+                if (_fScale > 0.2f)
                 {
-                    _transform.localScale = new Vector3(_f1_2,_f1_2,_f1_2);
+                    _transform.localScale = new Vector3(_fScale,_fScale,_fScale);
                 }
                 else
                 {
