@@ -27,14 +27,14 @@ public class NewMath : Singleton<NewMath> {
             return;
 
         var func = newMath_type.GetMethod("SetSetting", new Type[]{typeof(JsonObject) });
-        var fu = new object[] { jObject };
-        func.Invoke(newMath_ins, fu);
+        var args = new object[] { jObject };
+        func.Invoke(newMath_ins, args);
     }
 
     public double[] PositionXY(int a, int b, int c, int d, double temp, int inch, int subType) {
         var func = newMath_type.GetMethod("NewFiguresStart");
-        var fu = new object[] { a, b, c, d, temp, inch, subType };
-        func.Invoke(newMath_ins, fu);
+        var args = new object[] { a, b, c, d, temp, inch, subType };
+        func.Invoke(newMath_ins, args);
         var _p = newMath_type.GetField("convert_point");
         var _o = newMath_type.GetField("convert_offset");
 
