@@ -58,20 +58,20 @@ public class SensorData : Singleton<SensorData> {
                     int _value2 = int.Parse(_jobject["C2"].ToString());
                     int _value3 = int.Parse(_jobject["C3"].ToString());
                     int _value4 = int.Parse(_jobject["C4"].ToString());
-                    double _value5 = 0;
+                    double _temp = 0;
                     try {
-                         _value5 = double.Parse(_jobject["T"].ToString());
+                         _temp = double.Parse(_jobject["T"].ToString());
                     } catch {
-                        _value5 = 30;
+                        _temp = 30;
                     }
                     double[] p = null;
                     int _type = Singleton<SettingPage>.Instance.Type;
                     int _subType = int.Parse((string)Singleton<SettingPage>.Instance.jsonConfig["subtype_n"]);
 
                     if (Singleton<SettingPage>.Instance.Back) {
-                        p = Singleton<NewMath>.Instance.PositionXY(_value3, _value4, _value1, _value2, _value5, _type,_subType);
+                        p = Singleton<NewMath>.Instance.PositionXY(_value3, _value4, _value1, _value2, _temp, _type,_subType);
                     } else {
-                        p = Singleton<NewMath>.Instance.PositionXY(_value1, _value2, _value3, _value4, _value5,_type,_subType);
+                        p = Singleton<NewMath>.Instance.PositionXY(_value1, _value2, _value3, _value4, _temp,_type,_subType);
                     }
                     OnTouchEnded((float)p[0], (float)p[1]);
 
