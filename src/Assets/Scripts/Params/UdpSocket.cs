@@ -17,10 +17,10 @@ public class UdpSocket : Singleton<UdpSocket> {
     IPEndPoint remoteEP = null;
 
     Thread thread = null;
-    byte[] rB = new byte[128];
+    byte[] recvBuf = new byte[128];
     object buffer_lock = new object();
     Queue<string> netBuffer = new Queue<string>();
-    IPEndPoint _boradRemoteEP = null;
+    IPEndPoint _broadRemoteEP = null;
     IEnumerator LoopSendIP = null;
     WaitForSeconds wait = new WaitForSeconds(10.0f);
     private void ThisGetIP() {
@@ -43,7 +43,7 @@ public class UdpSocket : Singleton<UdpSocket> {
     void Start() {
         try{
             ThisGetIP();
-            _boradRemoteEP = new IPEndPoint(IPAddress.Parse(_sBroadIP), _nPort);
+            _broadRemoteEP = new IPEndPoint(IPAddress.Parse(_sBroadIP), _nPort);
 
             udpClient = new UdpClient(_nPort);
             udpClient.EnableBroadcast = true;
@@ -79,7 +79,7 @@ public class UdpSocket : Singleton<UdpSocket> {
                 lock (buffer_lock) {
                     netBuffer.Enqueue(data);
                 }
-                Array.Clear(rB, 0, rB.Length);
+                Array.Clear(recvBuf, 0, recvBuf.Length);
             } catch {
 
             }
@@ -106,7 +106,7 @@ public class UdpSocket : Singleton<UdpSocket> {
     void Send(string a) {
         byte[] data = Encoding.UTF8.GetBytes(a);
 
-        udpClient.Send(data, data.Length, _boradRemoteEP);
+        udpClient.Send(data, data.Length, _broadRemoteEP);
     }
 
     IEnumerator SendLoopThisIP() {
