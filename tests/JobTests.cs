@@ -4,7 +4,7 @@ using Xunit;
 
 namespace GolfPro.Tests
 {
-    // One test a job of ../shared/design.md, each on a fresh screen process.
+    // One test for each job of the screen, each on a fresh screen process.
     public class JobTests
     {
         public const string Join = "{\"cmd\":100,\"gindex\":3,\"IP\":\"127.0.0.1\"}";
