@@ -9,7 +9,7 @@ namespace GolfPro.Example
     // Unity's part for GolfPro: the scene, MainScript, and the player loop in real time until
     // Application.Quit. Standard input, a line each:
     //   click X Y            a mouse click at screen pixel (X, Y), y from the bottom
-    //   key NAME [NAME]      keys held for two frames (KeyCode names: Return, UpArrow, LeftAlt LeftControl, ...)
+    //   key NAME [NAME] [N]  keys held for N frames, two if not given (KeyCode names: Return, UpArrow, LeftAlt LeftControl, ...)
     //   {"C1":..}            a sensor board packet, {S} a switch board packet
     //   screen               prints what is on screen
     public static class Program
@@ -53,8 +53,8 @@ namespace GolfPro.Example
                     }
                     else if (words.Length > 1 && words[0] == "key")
                     {
-                        held = words.Skip(1).Select(Enum.Parse<KeyCode>).ToArray();
-                        frames = 2;
+                        held = words.Skip(1).TakeWhile(w => !char.IsDigit(w[0])).Select(Enum.Parse<KeyCode>).ToArray();
+                        frames = words.Length > held.Length + 1 ? int.Parse(words[^1]) : 2;
                         EngineHost.Press(held);
                     }
                     else if (line == "screen")

@@ -52,6 +52,7 @@ namespace GolfPro.Tests
             using Master master = new Master();
             master.Send("{\"cmd\":0,\"gindex\":1}");
             screen.WaitFor("Info Text text=\"STAND BY\"");
+            screen.WaitFor("TimerUI text=\"\\r\\n       ■\"", 4); // the timer's last pattern too, before UP
             screen.WaitFor("TimerUI text=\"UP\"");
             screen.Send("click 540 1600", "click 540 960", "click 540 320");
             screen.WaitFor("Info Text text=\"CLEAR\"");
@@ -126,6 +127,8 @@ namespace GolfPro.Tests
             screen.WaitFor("Type B 0");
             screen.Send("key RightArrow", "key Return");
             screen.WaitFor("played: Move Button");
+            screen.Send("key LeftAlt LeftControl 4"); // held four frames: M, then SM once
+            Assert.EndsWith("played: Move Button Button Button", screen.Show());
             master.Send("{\"cmd\":2}");
             screen.WaitFor("SHOOTER READY");
             screen.Send("key LeftAlt LeftControl"); // M, then SM: quit from the boot menu

@@ -50,7 +50,7 @@ public class TimerPage : Singleton<TimerPage>
     {
         int _nIndex;
         do {
-            _nIndex = Random.Range(0, 5);
+            _nIndex = Random.Range(0, _sTimerText.Length);
         } while (_nTemp == _nIndex);
 
         _nTemp = _nIndex;
