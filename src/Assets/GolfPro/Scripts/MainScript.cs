@@ -39,6 +39,7 @@ public class MainScript : MonoBehaviour
     private ComPort SwitchComPort;
 
     private bool bIsInstallBootCheck;
+    private bool bIsSMDown;
 
     private void Awake()
     {
@@ -292,9 +293,12 @@ public class MainScript : MonoBehaviour
         }
         else if (Input.GetKey(KeyCode.LeftAlt) && Input.GetKey(KeyCode.LeftControl))
         {
-            InputDevKeyEvent("SM");
+            if (!bIsSMDown)
+                InputDevKeyEvent("SM");
+            bIsSMDown = true;
             return;
         }
+        bIsSMDown = false;
 
         if (Input.GetKeyDown(KeyCode.LeftShift))
         {
