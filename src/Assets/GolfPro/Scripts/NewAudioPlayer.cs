@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 
@@ -5,7 +6,7 @@ public class NewAudioPlayer : Singleton<NewAudioPlayer>
 {
     private GameObject _objAudioPanel;
     private AudioSource _audioSource;
-    private AudioClip[] _audioClips;
+    private Dictionary<string, AudioClip[]> _audioClips = new Dictionary<string, AudioClip[]>();
     private StringBuilder m_strBuilder;
     private string[] _audioListName;
 
@@ -24,28 +25,39 @@ public class NewAudioPlayer : Singleton<NewAudioPlayer>
         m_strBuilder.Append("Audio/");
         m_strBuilder.Append(groupName);
 
-        _audioClips = Resources.LoadAll<AudioClip>(m_strBuilder.ToString());
+        AudioClip[] audioClips = Resources.LoadAll<AudioClip>(m_strBuilder.ToString());
+        _audioClips[groupName] = audioClips;
 
-        if (_audioClips.Length == 0)
+        if (audioClips.Length == 0)
             return; 
 
-        for(int i = 0; i < _audioClips.Length; i++)
+        for(int i = 0; i < audioClips.Length; i++)
         {
-            Debug.Log(_audioClips[i].name);
+            Debug.Log(audioClips[i].name);
         }
     }
 
     public void Play(string groupName, string soundName, bool loop = false)
     {
         AudioClip clip = null;
-        for(int i = 0; i < _audioClips.Length; i++)
+        AudioClip[] audioClips;
+        if (!_audioClips.TryGetValue(groupName, out audioClips))
+            return;
+
+        for(int i = 0; i < audioClips.Length; i++)
         {
-            if (soundName.Equals(_audioClips[i].name))
-                clip = _audioClips[i];
+            if (soundName.Equals(audioClips[i].name))
+                clip = audioClips[i];
         }
 
 
-        if (clip != null)
+        if (clip != null && loop)
+        {
+            _audioSource.clip = clip;
+            _audioSource.loop = true;
+            _audioSource.Play();
+        }
+        else if (clip != null)
         {
             _audioSource.PlayOneShot(clip);
         }
