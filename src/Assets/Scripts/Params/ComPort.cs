@@ -243,7 +243,7 @@ public class ComPort : MonoBehaviour {
                         }
                     }
                 } catch (Exception) {
-                    cancel.Cancel();
+                    cancel?.Cancel();
                     cancel = null;
                 }
 
