@@ -253,8 +253,8 @@ public class ComPort : MonoBehaviour {
     }
 
     void Open(string _name, int _b) {
-        if (thread != null) {
-            thread.Join();
+        if (thread != null && thread.IsAlive) {
+            return;
         }
         thread = null;
         thread = new Thread(
