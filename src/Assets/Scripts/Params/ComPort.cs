@@ -327,7 +327,8 @@ public class ComPort : MonoBehaviour {
                     mySerialPort.Write(s);
                 }
             }
-        } catch (Exception) {
+        } catch (Exception e) {
+            Debug.Log(e);
         }
     }
 
@@ -338,7 +339,8 @@ public class ComPort : MonoBehaviour {
                     mySerialPort.Write(s, 0, s.Length);
                 }
             }
-        } catch (Exception) {
+        } catch (Exception e) {
+            Debug.Log(e);
         }
     }
 
