@@ -49,7 +49,8 @@ public class UdpSocket : Singleton<UdpSocket> {
             udpClient.EnableBroadcast = true;
             LoopSendIP = SendLoopThisIP();
             StartCoroutine(LoopSendIP);
-        }catch(Exception) {
+        }catch(Exception e) {
+            Debug.Log(e);
         }
     }
 
