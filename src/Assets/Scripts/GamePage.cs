@@ -289,6 +289,10 @@ public class GamePage : Singleton<GamePage>
 				{
 					animMenuButton.Play("MenuButton_Spread", -1, 0.0f);
 				}
+				else
+				{
+					animMenuButton.Play("MenuButton_Back", -1, 0.0f);
+				}
 
 				isMenuOn = !isMenuOn;
 				
