@@ -19,6 +19,7 @@ namespace GolfPro.Tests
     {
         readonly Process process;
         readonly List<string> output = new List<string>();
+        readonly List<string> logged = new List<string>();
         public readonly string Folder;
 
         public Screen(string folder = null)
@@ -33,7 +34,7 @@ namespace GolfPro.Tests
             };
             process = Process.Start(start);
             process.OutputDataReceived += (_, e) => { lock (output) output.Add(e.Data); };
-            process.ErrorDataReceived += (_, e) => { };
+            process.ErrorDataReceived += (_, e) => { lock (logged) logged.Add(e.Data); };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
             WaitFor("WAITING FOR SERVER");
@@ -60,6 +61,13 @@ namespace GolfPro.Tests
                     return end < 0 ? null : string.Join("\n", output.Skip(from).Take(end - from));
                 }
             }, "a screen dump");
+        }
+
+        // What the screen has logged (Debug.Log) so far.
+        public string Logged()
+        {
+            lock (logged)
+                return string.Join("\n", logged);
         }
 
         public string WaitFor(string text, int seconds = 20) => Until(() => Show() is string shown && shown.Contains(text) ? shown : null, text, seconds);

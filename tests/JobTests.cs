@@ -113,6 +113,8 @@ namespace GolfPro.Tests
             screen.AssertMarkerAt(300, 200);
             screen.Send(screen.Packet(800, 720)); // its target 3
             master.WaitForCounts(1, 1);
+            screen.Send("{\"C1\":300,\"C2\":300}"); // a packet cut short is reported, not counted
+            Screen.Until(() => screen.Logged().Contains("SensorData.SerialPacket") ? "" : null, "the cut packet reported");
             Assert.Equal(2, File.ReadAllLines(Path.Combine(screen.Folder, "mhlog.txt")).Length);
         }
 

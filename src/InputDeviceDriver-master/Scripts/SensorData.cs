@@ -85,7 +85,8 @@ public class SensorData : Singleton<SensorData> {
 
             
         }
-        catch (Exception) {
+        catch (Exception e) {
+            Debug.Log(e);
         }
     }
 
