@@ -34,7 +34,8 @@ public class SwitchData : Singleton<SwitchData> {
             } else {
                 CallbackKeyEnded?.Invoke(_sData);
             }
-        }catch(System.Exception) {
+        }catch(System.Exception e) {
+            Debug.Log(e);
         }
     }
 
